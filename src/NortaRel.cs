@@ -1,0 +1,110 @@
+using System;
+using System.ServiceProcess;
+using System.Timers;
+using BellelixDDNS;
+
+
+namespace NortaRel
+{
+    public partial class NortaRel : ServiceBase
+    {
+
+        private string user;
+        private string pass;
+        private string host;
+        private string initt;
+        private int inter = 1;
+        private int inter_start = 0;
+        private Timer tm = new Timer();
+
+        public NortaRel()
+        {
+            InitializeComponent();
+
+        
+        }
+
+        protected override void OnStart(string[] args)
+        {
+            IniWR myini = new IniWR();
+            myini.path = @"BellelixDDNS_setup.ini";
+
+            user = myini.IniReadValue("CONF", "user");
+            pass = myini.IniReadValue("CONF", "pass");
+            host = myini.IniReadValue("CONF", "host");
+            initt = myini.IniReadValue("CONF", "int");
+
+            inter = Convert.ToInt16(initt);
+
+            tm.Interval = 60000;
+            tm.Elapsed += new ElapsedEventHandler(update);
+            tm.Start();
+
+
+
+
+        }
+
+        protected override void OnStop()
+        {
+        }
+
+  
+        public static string UpdateDDNS(string Host, string UserID, string Password, string UserAgent)
+        {
+            System.DateTime now = System.DateTime.Now;
+
+            string result = "Hiba: Hibás felhasználói adatok vagy a szerver nem elérhető!";
+            System.Net.HttpWebRequest myRequest = null;
+            System.Net.NetworkCredential mcredential = new System.Net.NetworkCredential(UserID, Password);
+            string hoszt = "http://" + UserID + ":" + Password + "@ddns-update.example:8080/nic/update?hostname=" + Host+"&time="+now.ToString("yyyyMMddHHmmss");
+
+
+            try
+            {
+                myRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(hoszt);
+                myRequest.UserAgent = UserAgent;
+                myRequest.Method = "GET";
+                myRequest.Credentials = mcredential;
+                myRequest.Headers.Add("Cache-control", "no-cache"); // Disallow cache
+                myRequest.Headers.Add("Pragma", "no-cache");
+                
+                System.Net.HttpWebResponse myResponse = (System.Net.HttpWebResponse)myRequest.GetResponse();
+                if (myResponse != null)
+                {
+                    System.IO.Stream responseStream = myResponse.GetResponseStream();
+                    System.IO.StreamReader reader = new System.IO.StreamReader(responseStream);
+                    result = reader.ReadToEnd();
+                    responseStream.Close();
+                    reader.Close();
+                    myRequest = null;
+                    myResponse = null;
+                    responseStream = null;
+                    reader = null;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return result;
+        }
+       
+
+        private void update(object sender, ElapsedEventArgs e)
+        {
+            inter_start++;
+            if (inter_start >= inter)
+            {
+                inter_start = 0;
+
+                string start = NortaRel.UpdateDDNS(host, user, pass, "NortaRel - DVR - 1.1");
+
+            }
+        
+        }
+
+
+    }
+
+  
+}
