@@ -15,10 +15,7 @@ class Handler(BaseHTTPRequestHandler):
         if url.path != "/nic/update":
             return self.answer(404, "not found")
         auth = self.headers.get("Authorization", "")
-        try:
-            account = base64.b64decode(auth[6:]).decode() if auth.startswith("Basic ") else None
-        except ValueError:
-            account = None
+        account = base64.b64decode(auth[6:]).decode() if auth.startswith("Basic ") else None
         if account not in accounts:
             return self.answer(401, "badauth", {"WWW-Authenticate": 'Basic realm="ddns"'})
         host = parse_qs(url.query).get("hostname", [""])[0]
