@@ -34,7 +34,8 @@ namespace NortaRel
             host = myini.IniReadValue("CONF", "host");
             initt = myini.IniReadValue("CONF", "int");
 
-            inter = Convert.ToInt16(initt);
+            if (initt != "")
+                inter = Convert.ToInt16(initt);
 
             tm.Interval = 60000;
             tm.Elapsed += new ElapsedEventHandler(update);
@@ -56,8 +57,9 @@ namespace NortaRel
 
             string result = "Hiba: Hibás felhasználói adatok vagy a szerver nem elérhető!";
             System.Net.HttpWebRequest myRequest = null;
+            System.Net.HttpWebResponse myResponse = null;
             System.Net.NetworkCredential mcredential = new System.Net.NetworkCredential(UserID, Password);
-            string hoszt = "http://" + UserID + ":" + Password + "@ddns-update.example:8080/nic/update?hostname=" + Host+"&time="+now.ToString("yyyyMMddHHmmss");
+            string hoszt = "http://ddns-update.example:8080/nic/update?hostname=" + Host+"&time="+now.ToString("yyyyMMddHHmmss");
 
 
             try
@@ -69,7 +71,7 @@ namespace NortaRel
                 myRequest.Headers.Add("Cache-control", "no-cache"); // Disallow cache
                 myRequest.Headers.Add("Pragma", "no-cache");
                 
-                System.Net.HttpWebResponse myResponse = (System.Net.HttpWebResponse)myRequest.GetResponse();
+                myResponse = (System.Net.HttpWebResponse)myRequest.GetResponse();
                 if (myResponse != null)
                 {
                     System.IO.Stream responseStream = myResponse.GetResponseStream();
@@ -85,6 +87,7 @@ namespace NortaRel
             }
             catch (Exception)
             {
+                if (myResponse != null) myResponse.Close();
             }
             return result;
         }
