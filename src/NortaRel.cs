@@ -12,9 +12,9 @@ namespace NortaRel
         private string user;
         private string pass;
         private string host;
-        private string initt;
-        private int inter = 1;
-        private int inter_start = 0;
+        private string intervalText;
+        private int interval = 1;
+        private int minutesElapsed = 0;
         private Timer tm = new Timer();
 
         public NortaRel()
@@ -32,10 +32,10 @@ namespace NortaRel
             user = myini.IniReadValue("CONF", "user");
             pass = myini.IniReadValue("CONF", "pass");
             host = myini.IniReadValue("CONF", "host");
-            initt = myini.IniReadValue("CONF", "int");
+            intervalText = myini.IniReadValue("CONF", "int");
 
-            if (initt != "")
-                inter = Convert.ToInt16(initt);
+            if (intervalText != "")
+                interval = Convert.ToInt16(intervalText);
 
             tm.Interval = 60000;
             tm.Elapsed += new ElapsedEventHandler(update);
@@ -95,10 +95,10 @@ namespace NortaRel
 
         private void update(object sender, ElapsedEventArgs e)
         {
-            inter_start++;
-            if (inter_start >= inter)
+            minutesElapsed++;
+            if (minutesElapsed >= interval)
             {
-                inter_start = 0;
+                minutesElapsed = 0;
 
                 string start = NortaRel.UpdateDDNS(host, user, pass, "NortaRel - DVR - 1.1");
 
