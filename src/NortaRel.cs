@@ -58,16 +58,15 @@ namespace NortaRel
             string result = "Hiba: Hibás felhasználói adatok vagy a szerver nem elérhető!";
             System.Net.HttpWebRequest myRequest = null;
             System.Net.HttpWebResponse myResponse = null;
-            System.Net.NetworkCredential mcredential = new System.Net.NetworkCredential(UserID, Password);
-            string hoszt = "http://ddns-update.example:8080/nic/update?hostname=" + Host+"&time="+now.ToString("yyyyMMddHHmmss");
+            string url = "http://ddns-update.example:8080/nic/update?hostname=" + Host+"&time="+now.ToString("yyyyMMddHHmmss");
 
 
             try
             {
-                myRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(hoszt);
+                myRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url);
                 myRequest.UserAgent = UserAgent;
                 myRequest.Method = "GET";
-                myRequest.Credentials = mcredential;
+                myRequest.Credentials = new System.Net.NetworkCredential(UserID, Password);
                 myRequest.Headers.Add("Cache-control", "no-cache"); // Disallow cache
                 myRequest.Headers.Add("Pragma", "no-cache");
                 
@@ -100,7 +99,7 @@ namespace NortaRel
             {
                 minutesElapsed = 0;
 
-                string start = NortaRel.UpdateDDNS(host, user, pass, "NortaRel - DVR - 1.1");
+                NortaRel.UpdateDDNS(host, user, pass, "NortaRel - DVR - 1.1");
 
             }
         
